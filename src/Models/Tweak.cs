@@ -62,6 +62,6 @@ public sealed class Tweak : INotifyPropertyChanged
         IsOn = on;
     }
 
-    /// <summary>Raises PropertyChanged for IsOn, on the thread that binds to it.</summary>
+    /// <summary>Raises PropertyChanged for IsOn. The window calls it on the UI thread.</summary>
     public void NotifyIsOn() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsOn)));
 }
