@@ -339,9 +339,11 @@ public partial class MainWindow : Window
         (int code, string output) result;
         try
         {
+            // Within 24 hours of the last restore point, Checkpoint-Computer only warns and exits 0,
+            // so -WarningAction Stop makes that a failure too.
             result = await System.Threading.Tasks.Task.Run(() => SystemAccess.Run(
                 "powershell.exe",
-                "-NoProfile -NonInteractive -ExecutionPolicy Bypass -Command \"Checkpoint-Computer -Description 'Seldelio PrivacyShield' -RestorePointType MODIFY_SETTINGS -ErrorAction Stop\"",
+                "-NoProfile -NonInteractive -ExecutionPolicy Bypass -Command \"Checkpoint-Computer -Description 'Seldelio PrivacyShield' -RestorePointType MODIFY_SETTINGS -ErrorAction Stop -WarningAction Stop\"",
                 180_000));
         }
         catch (Exception ex)
