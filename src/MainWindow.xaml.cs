@@ -414,7 +414,7 @@ public partial class MainWindow : Window
         }
 
         // Snapshot entries are matched by Id. Tweaks missing from the file are left unchanged.
-        await BulkAsync("Snapshot restored", t => snap.TryGetValue(t.Id, out var v) ? v : (bool?)null,
+        await BulkAsync("Snapshot restored", t => snap.TryGetValue(t.Id, out var v) ? v : null,
             "Restore your settings from this snapshot?");
     }
 
@@ -426,7 +426,7 @@ public partial class MainWindow : Window
 
     private void OpenTag_Click(object sender, RoutedEventArgs e)
     {
-        if (sender is System.Windows.FrameworkElement { Tag: string target }) Open(target);
+        if (sender is FrameworkElement { Tag: string target }) Open(target);
     }
 
     private void Link_Navigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
